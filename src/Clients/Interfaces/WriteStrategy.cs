@@ -1,0 +1,7 @@
+namespace TalTilWindows.Clients.Interfaces
+{
+    interface WriteStrategy
+    {
+        void writeToInputField(object target, string output);
+    }
+}
