@@ -24,6 +24,7 @@ namespace TalTilWindows
             }
             String strEXEVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
             Log.LogMessage("Application started with version " + strEXEVersion);
+            Clients.Configuration.setServer(TalTilWindows.Properties.Settings.Default.server);
             var app = new App();
             app.InitializeComponent();
             app.Run();

@@ -1,0 +1,7 @@
+namespace TalTilWindows.Models
+{
+    public class TOTPModel
+    {
+        public string totp { get; set; }
+    }
+}

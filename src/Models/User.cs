@@ -1,0 +1,8 @@
+namespace TalTilWindows.Models
+{
+    public class User
+    {
+        public string username { get; set; }
+        public string password { get; set; }
+    }
+}
