@@ -57,13 +57,11 @@ namespace TalTilWindows.Clients
                     int bodyStart = frame.IndexOf("\n\n");
                     if (frame.StartsWith("MESSAGE") && bodyStart >= 0)
                     {
-                        string text = frame.Substring(bodyStart + 2);
-                        Log.LogMessage("Received text: " + text);
                         if (animator != null)
                         {
                             animateSpeech();
                         }
-                        focusClient.writeText(text);
+                        focusClient.writeText(frame.Substring(bodyStart + 2));
                     }
                 }
                 Log.LogMessage("STOMP connection closed");
