@@ -84,6 +84,9 @@ namespace TalTilWindows
         {
             this.trayIcon.Visible = false;
             trayIcon.Dispose();
+            Microsoft.Win32.SystemEvents.PowerModeChanged -= OnPowerChange;
+            Automation.RemoveAutomationFocusChangedEventHandler(focusClient.OnFocusChangedHandler);
+            stompClient.Disconnect();
             System.Console.WriteLine("Logging out - clearing saved user credentials.");
             Settings.Default["pairingToken"] = "";
             Settings.Default["user_name"] = "";
@@ -122,7 +125,7 @@ namespace TalTilWindows
             switch (e.Mode)
             {
                 case PowerModes.Resume:
-                    if (Environment.TickCount > this.rebootTime + 10 * 1000)
+                    if ((uint)(Environment.TickCount - this.rebootTime) > 10 * 1000)
                     {
                         Console.WriteLine("Restarting STOMP due to RESUME");
                         this.rebootTime = Environment.TickCount;
@@ -130,7 +133,7 @@ namespace TalTilWindows
                     }
                     break;
                 case PowerModes.Suspend:
-                    if (Environment.TickCount > this.rebootTime + 10 * 1000)
+                    if ((uint)(Environment.TickCount - this.rebootTime) > 10 * 1000)
                     {
                         Console.WriteLine("Restarting STOMP due to SUSPEND");
                         this.rebootTime = Environment.TickCount;

@@ -12,11 +12,13 @@ namespace TalTilWindows.Clients {
         private static readonly string SOCKET_HOST = "ttw.speech.example";
         private static readonly string SOCKET_PORT = "80";
         public static string CUSTOM_HOST { get; set; }
+        private static string website, api, socket;
 
         public static string WEBSITE
         {
             get
             {
+                if (website != null) return website;
                 switch (SELECTED_SERVER)
                 {
                     case SERVER.QUATEVIO:
@@ -31,13 +33,14 @@ namespace TalTilWindows.Clients {
                         return "https://" + GARDANOR_ALIAS + "/";
                 }
             }
-            set { API = value; }
+            set { website = value; }
         }
 
         public static string API
         {
             get
             {
+                if (api != null) return api;
                 switch (SELECTED_SERVER)
                 {
                     case SERVER.QUATEVIO:
@@ -52,13 +55,14 @@ namespace TalTilWindows.Clients {
                         return "https://" + GARDANOR_ALIAS + ":" + REST_PORT + "/";
                 }
             }
-            set { API = value; }
+            set { api = value; }
         }
 
         public static string SOCKET
         {
             get
             {
+                if (socket != null) return socket;
                 switch (SELECTED_SERVER)
                 {
                     case SERVER.QUATEVIO:
@@ -72,7 +76,7 @@ namespace TalTilWindows.Clients {
                 }
             }
 
-            set { SOCKET = value; }
+            set { socket = value; }
         }
 
         public static string SOCKET_TOPIC = "/messages/queue/";

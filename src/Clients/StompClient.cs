@@ -35,6 +35,11 @@ namespace TalTilWindows.Clients
             Task.Run(Connect);
         }
 
+        public void Disconnect()
+        {
+            socket?.Abort();
+        }
+
         private async Task Connect()
         {
             var ws = new ClientWebSocket();
@@ -42,7 +47,8 @@ namespace TalTilWindows.Clients
             try
             {
                 var server = new Uri(Configuration.SOCKET);
-                await ws.ConnectAsync(new Uri("ws://" + server.Host + ":" + server.Port + Configuration.WEBSOCKET_ENDPOINT), CancellationToken.None);
+                string scheme = server.Scheme == "wss" || server.Scheme == "https" || server.Scheme == "ssl" ? "wss://" : "ws://";
+                await ws.ConnectAsync(new Uri(scheme + server.Host + ":" + server.Port + Configuration.WEBSOCKET_ENDPOINT), CancellationToken.None);
                 await Send(ws, "CONNECT\naccept-version:1.2\nhost:" + server.Host + "\nlogin:" + user.username + "\npasscode:" + pairingToken + "\n\n");
                 string frame = await Receive(ws);
                 if (frame == null || !frame.StartsWith("CONNECTED"))

@@ -42,6 +42,17 @@ namespace TalTilWindows.Tests
             Assert.Equal(HttpStatusCode.NotFound, await Post(wrongCode, "aldrig"));
             await Task.Delay(500);
             Assert.Equal("hej med dig", Read(field));
+
+            stompClient.Disconnect();
+            await Task.Delay(300);
+            Assert.Equal(HttpStatusCode.NotFound, await Post(code, "farvel"));
+
+            // An encrypted socket address is not reached over a plain websocket.
+            Configuration.SOCKET = "wss://localhost:80";
+            stompClient.RestartConnection();
+            await Task.Delay(500);
+            Assert.Equal(HttpStatusCode.NotFound, await Post(code, "farvel"));
+            Configuration.SOCKET = null;
         }
 
         // Posts as the phone until the client has subscribed, then the text must be taken.

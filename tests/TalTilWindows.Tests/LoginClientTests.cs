@@ -81,6 +81,12 @@ namespace TalTilWindows.Tests
             Configuration.setServer(Configuration.SERVER.QUATEVIO);
             Assert.Equal("https://speech.example:443/", Configuration.API);
             Configuration.setServer(Configuration.SERVER.LOCALHOST);
+
+            Configuration.WEBSITE = "http://speech.test/";
+            Configuration.API = "http://speech.test:8081/";
+            Assert.Equal("http://speech.test/", Configuration.WEBSITE);
+            Assert.Equal("http://speech.test:8081/", Configuration.API);
+            Configuration.WEBSITE = Configuration.API = null;
         }
 
         // Submits the sign-in stand-in's form and reads the redirect as UniLoginWindow and WayfLoginWindow read it.

@@ -18,7 +18,7 @@ namespace TalTilWindows.Clients.Interfaces.Implementations
                 wordApplication.Options.Overtype = false; //Ensure Insert mode
             }
 
-            Document doc= new DocumentClass();
+            Document doc= wordApplication.ActiveDocument;
             Selection s = wordApplication.Selection;
             
             if (s.Type == WdSelectionType.wdSelectionIP)
