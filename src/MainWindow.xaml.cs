@@ -55,14 +55,14 @@ namespace TalTilWindows
         {
 
             this.trayMenu = new WinForms.ContextMenu();
-            this.trayMenu.Name = "ZalreTor";
+            this.trayMenu.Name = "trayMenu";
             this.trayMenu.MenuItems.Add("Log ud", new EventHandler(this.OnLogout));
             this.trayMenu.MenuItems.Add("Hjælp", new EventHandler(this.OnHelp));
             this.trayMenu.MenuItems.Add("Afslut", new EventHandler(this.OnExit));
             this.trayIcon = new System.Windows.Forms.NotifyIcon();
             this.trayIcon.Text = "TaleMadsen";
             this.trayIcon.Icon = new System.Drawing.Icon(Properties.Resources.LOGO_ikon_gul_play, 40, 40);
-            this.trayIcon.MouseClick += new System.Windows.Forms.MouseEventHandler(notifyIcon1_MouseClick);
+            this.trayIcon.MouseClick += new System.Windows.Forms.MouseEventHandler(trayIcon_MouseClick);
             this.trayIcon.ContextMenu = this.trayMenu;
             this.trayIcon.Visible = true;
             this.ShowInTaskbar = false;
@@ -104,7 +104,7 @@ namespace TalTilWindows
             w.Show();
         }
 
-        private void notifyIcon1_MouseClick(object sender, WinForms.MouseEventArgs e)
+        private void trayIcon_MouseClick(object sender, WinForms.MouseEventArgs e)
         {
             if (e.Button == WinForms.MouseButtons.Left)
             {
