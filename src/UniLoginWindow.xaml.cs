@@ -31,7 +31,7 @@ namespace TalTilWindows
         {
             webBrowser.Navigate(Configuration.WEBSITE + "auth/unilogin");
         }
-        private async void WebBrowser_NavigationCompleted(object sender, Microsoft.Toolkit.Win32.UI.Controls.Interop.WinRT.WebViewControlNavigationCompletedEventArgs args)
+        private void WebBrowser_NavigationCompleted(object sender, Microsoft.Toolkit.Win32.UI.Controls.Interop.WinRT.WebViewControlNavigationCompletedEventArgs args)
         {
             if (args.IsSuccess)
             {
@@ -47,8 +47,7 @@ namespace TalTilWindows
             Console.WriteLine("Navigation to " + args.Uri.ToString() + " started.");
             if (args.Uri.ToString().Contains(Configuration.WEBSITE + "#/login"))
             {
-                string loginResponse = args.Uri.Fragment.Replace("#/login?", "");
-                loginResponse = args.Uri.Fragment.Replace("#/login", "");
+                string loginResponse = args.Uri.Fragment.Replace("#/login", "");
                 NameValueCollection queryDictionary = HttpUtility.ParseQueryString(loginResponse);
                 String auth = queryDictionary["auth"];
                 String user = queryDictionary["user"];

@@ -40,8 +40,7 @@ namespace TalTilWindows
             Console.WriteLine("Starting navigation to " + args.Uri.ToString() + ".");
             if (args.Uri.ToString().Contains(Configuration.WEBSITE + "#/login"))
             {
-                string loginResponse = args.Uri.Fragment.Replace("#/login?", "");
-                loginResponse = args.Uri.Fragment.Replace("#/login", "");
+                string loginResponse = args.Uri.Fragment.Replace("#/login", "");
                 NameValueCollection queryDictionary = HttpUtility.ParseQueryString(loginResponse);
                 String token = queryDictionary["wayfToken"];
                 String user = queryDictionary["wayfUsername"];
