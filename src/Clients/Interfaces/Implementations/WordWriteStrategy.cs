@@ -13,7 +13,7 @@ namespace TalTilWindows.Clients.Interfaces.Implementations
         public void writeToInputField(object target, string output)
         {
             Application wordApplication = target as Application;
-            if ((wordApplication.Options.Overtype))
+            if (wordApplication.Options.Overtype)
             {
                 wordApplication.Options.Overtype = false; //Ensure Insert mode
             }
@@ -29,7 +29,7 @@ namespace TalTilWindows.Clients.Interfaces.Implementations
 
             else if (s.Type == WdSelectionType.wdSelectionNormal)
             {
-                if ((wordApplication.Options.ReplaceSelection))
+                if (wordApplication.Options.ReplaceSelection)
                 {
                     object direction = WdCollapseDirection.wdCollapseStart;
                     s.Collapse(ref direction);
