@@ -31,7 +31,7 @@ namespace TalTilWindows.Clients
         public void RestartConnection()
         {
             Log.LogMessage("Restarting STOMP connection");
-            socket?.Abort();
+            Disconnect();
             Task.Run(Connect);
         }
 
